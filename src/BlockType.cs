@@ -1,0 +1,8 @@
+public enum BlockType {
+    SQUARE,
+    CIRCLE,
+    TRIANGLE,
+    HEXAGON,
+    RHOMB,
+    RECTANGLE
+}

@@ -1,0 +1,8 @@
+public enum BulletType {
+    NORMAL,
+    BUBBLE,
+    FIRE,
+    LASER,
+    MOON,
+    RAINBOW
+}

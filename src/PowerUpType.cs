@@ -1,0 +1,5 @@
+public enum PowerUpType {
+    EXTRA_BALL,
+    DAMAGE,
+    DOUBLE_POWER
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public static class ScreenUtils {
+    public static Camera MainCamera {
+        get { return Camera.main; }
+    }
+}

@@ -1,0 +1,6 @@
+public enum SwipeDirection {
+    UP,
+    DOWN,
+    LEFT,
+    RIGHT
+}

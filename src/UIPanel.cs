@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class UIPanel : MonoBehaviour {
+    public bool isVisible {
+        get { return gameObject.activeSelf; }
+    }
+}
