@@ -28,7 +28,7 @@ public class Host
         Engine.NewScene();
         var root = new GameObject("Scene");
         root.SetActive(false);
-        Obj("Main Camera", root.transform, 0f, 0f).AddComponent<Camera>().transform.localPosition = new Vector3(0f, 0f, -10f);
+        Obj("Main Camera", root.transform).AddComponent<Camera>().transform.localPosition = new Vector3(0f, 0f, -10f);
         controls = Obj("Controls", root.transform).AddComponent<Controls>();
         if (scene == "game") BuildGame(root.transform);
         else if (scene == "basics") BuildBasics(root.transform);
