@@ -51,9 +51,8 @@ public class Controls : MonoBehaviour
 
 	void Update()
 	{
-		// While locked the flags keep their last values, so a press that was down stays reported
-		// as down.
-		if (InputLocked) return;
+		// While locked no press is reported.
+		if (InputLocked) { TouchDown = TouchUp = IsDragging = false; return; }
 
 		// sets difference buttons for iOS/Android/PC
 		if (PlatformUtils.isWindows()) 

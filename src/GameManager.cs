@@ -31,7 +31,7 @@ public class GameManager : MonoBehaviour {
     /// <summary>
     /// Start angles for rows that do not spin. Any entry can be picked.
     /// </summary>
-    float[] rotations = { 0f, 45f, 90f, 135f, 180f, 235f, 270f, 315f, 360 };
+    float[] rotations = { 0f, 45f, 90f, 135f, 180f, 225f, 270f, 315f, 360 };
     float[] slowRotationSpeeds = { 15f, 45f, 60f };
     float[] fastRotationSpeeds = { 90f, 120f, 150f, 200f, 300f };
 
@@ -137,6 +137,7 @@ public class GameManager : MonoBehaviour {
 
         Wave = 0;
 
+        DOUBLE_POWER_POWERUPS = 0;
         doublePowerIcon.DOKill();
         doublePowerIcon.DOFade(0f, 0.3f);
 
@@ -323,11 +324,11 @@ public class GameManager : MonoBehaviour {
 
         if(Wave < 30) {
             segmentMultiplier = 5;
-        } else if(Wave >= 31 && Wave < 50) {
+        } else if(Wave >= 30 && Wave < 50) {
             segmentMultiplier = 6;
-        } else if(Wave >= 51 && Wave < 80) {
+        } else if(Wave >= 50 && Wave < 80) {
             segmentMultiplier = 7;
-        } else if(Wave >= 81 && Wave < 100) {
+        } else if(Wave >= 80 && Wave < 100) {
             segmentMultiplier = 8;
         } else {
             segmentMultiplier = 10;
@@ -465,7 +466,7 @@ public class GameManager : MonoBehaviour {
 
         float sr = Random.value;
 
-        if(sr > 0.5f) {
+        if(sr > 0.5f && sr <= 0.8f) {
             distribution[Random.Range(0, distribution.Length)] = Random.Range(7f, 10f);
         } else if(sr > 0.8f) {
             distribution[Random.Range(0, distribution.Length)] = Random.Range(20f, 25f);
@@ -499,11 +500,9 @@ public class GameManager : MonoBehaviour {
             float rot = rotation;
             if(blockType == BlockType.RECTANGLE) {
                 rot = 0f;
-                for(int j = 0; j < distributedHealth.Length; j++) {
-                    distributedHealth[j] = (int)(distributedHealth[j] * 0.75f);
-                    if(distributedHealth[j] < 1) {
-                        distributedHealth[j] = 1;
-                    }
+                distributedHealth[i] = (int)(distributedHealth[i] * 0.75f);
+                if(distributedHealth[i] < 1) {
+                    distributedHealth[i] = 1;
                 }
             }
             newBlock.Initialize(distributedHealth[i], blockSize, heightSize, rot, shouldRotate, rotationSpeed);

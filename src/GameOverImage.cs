@@ -14,7 +14,7 @@ public class GameOverImage : MonoBehaviour {
     /// </summary>
     public void Awake() {
         gameOverImagePos = gameOverImage.transform.localPosition;
-        gameOverImageRot = gameOverImage.transform.eulerAngles;
+        gameOverImageRot = gameOverImage.transform.localEulerAngles;
         gameOverImageScale = gameOverImage.transform.localScale;
 
         // Each cycle drifts left 20, tilts 6 degrees and grows 10 percent from 0 s, then eases

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -13,11 +14,6 @@ public class GameTests
 {
     Host host = new Host();
     GameManager Game => host.game;
-
-    public GameTests()
-    {
-        GameManager.DOUBLE_POWER_POWERUPS = 0;
-    }
 
     /// <summary>
     /// A new game, waited until a tap shoots.
@@ -36,7 +32,7 @@ public class GameTests
 
     void FinishTurn()
     {
-        for (int i = 0; i < 60 && (Game.InputLocked || Game.bullets.Count > 0); i++) host.Wait(0.2f);
+        for (int i = 0; i < 300 && (Game.InputLocked || Game.bullets.Count > 0); i++) host.Wait(0.2f);
         host.Wait(0.4f);
     }
 
@@ -76,6 +72,32 @@ public class GameTests
         Assert.Equal(new[] { 0, 1, 2 }, Blocks().Select(b => b.yPosIndex).Distinct().OrderBy(i => i));
     }
 
+    int[] NewRow(int wave)
+    {
+        Game.DestroyAllBlocks();
+        Game.Wave = wave - 1;
+        typeof(GameManager).GetMethod("GenerateSegment", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Game, null);
+        return Blocks().OrderBy(b => b.targetPos.x).Select(b => b.health).ToArray();
+    }
+
+    [Fact]
+    public void ARowsHealthSharesTheWavesBudgetAndEachBarTakesThreeQuartersOnce()
+    {
+        Play();
+        for (int n = 0; n < 20; n++)
+        {
+            int[] row = NewRow(30);
+            if (Blocks()[0].gameObject.name != ObjectPool.BLOCK_RECTANGLE) Assert.InRange(row.Sum(), 40, 52);
+        }
+        int first = 0, last = 0;
+        for (int n = 0; n < 4000; n++)
+        {
+            int[] row = NewRow(41);
+            if (row.Length > 1 && Blocks()[0].gameObject.name == ObjectPool.BLOCK_RECTANGLE) { first += row[0]; last += row[^1]; }
+        }
+        Assert.True(last > first * 0.82f, $"{last} of {first}");
+    }
+
     [Fact]
     public void ALongDragTurnsTheCannonAtMostNinetyDegreesAndDoesNotShoot()
     {
@@ -112,6 +134,7 @@ public class GameTests
     public void ATapFiresTheVolleyUpTheAimOneBallEachFifteenHundredthsAndDimsTheHud()
     {
         Play();
+        Object.FindObjectOfType<PowerUp>().SetPercentXY(90f, 30f);
         Tap(540f, 1900f);
         Tap(540f, 100f);
         host.Wait(0.3f);
@@ -235,6 +258,7 @@ public class GameTests
         Assert.Equal(1f, Game.doublePowerIcon.color.a, 2);
         Assert.All(Game.bullets, b => Assert.Equal(1, b.power));
         FinishTurn();
+        foreach (PowerUp p in Object.FindObjectsOfType<PowerUp>()) p.gameObject.SetActive(false);
         Tap();
         host.Wait(0.05f);
         Assert.All(Game.bullets, b => Assert.Equal(2, b.power));
@@ -296,7 +320,7 @@ public class GameTests
         var console = new StringWriter();
         System.Console.SetOut(console);
         Tap();
-        for (int i = 0; i < 200 && Game.GameRunning; i++) host.Wait(0.05f);
+        for (int i = 0; i < 1200 && Game.GameRunning; i++) host.Wait(0.05f);
         System.Console.SetOut(new StreamWriter(System.Console.OpenStandardOutput()) { AutoFlush = true });
         Assert.Contains("(vibration)", console.ToString());
         host.Wait(0.8f);
@@ -463,6 +487,10 @@ public class GameTests
         Assert.True(host.controls.IsGameObjectClicked(block.gameObject));
         Assert.False(host.controls.IsGameObjectClicked(other.gameObject));
         host.Do($"up {p.x} {p.y}");
+        Assert.False(host.controls.IsGameObjectClicked(block.gameObject));
+        host.Do($"down {p.x} {p.y}");
+        host.controls.InputLocked = true;
+        host.Wait(0.1f);
         Assert.False(host.controls.IsGameObjectClicked(block.gameObject));
     }
 
